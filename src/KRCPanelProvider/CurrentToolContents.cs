@@ -106,8 +106,7 @@ namespace BelneVel.KRCPanelProvider
 		{
 			if(disposed) return;
 			if(disposing) {
-				// Enumerating a Hashtable yields DictionaryEntry items, not the stored values.
-				foreach(object d in usedVariables)
+				foreach(object d in usedVariables.Values)
 				{
 					System.IDisposable id = d as System.IDisposable;
 					if(id != null) id.Dispose();

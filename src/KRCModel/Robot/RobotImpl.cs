@@ -84,7 +84,7 @@ namespace BelneVel.KRCModel.Robot
 					// Muss der Service von hier abgefragt werden
 					if (serviceType == typeof(IKRLVariables))
 						return ((IRobot)this).KRLVariables;
-					else if (serviceType == typeof(IInterpreter))
+					else if (serviceType == typeof(IInterpreters))
 						return ((IRobot)this).Interpreters;
 					else if (serviceType == typeof(IIOControl))
 						return ((IRobot)this).IOControl;
@@ -107,7 +107,7 @@ namespace BelneVel.KRCModel.Robot
 		    if (disposing)
 		    {
 			    // Benutzte Variablen aufräumen
-			    foreach(object o in this.usedVariables)
+			    foreach(object o in this.usedVariables.Values)
 			    {
 				    IDisposable disposable = o as IDisposable;
 				    if (disposable != null)

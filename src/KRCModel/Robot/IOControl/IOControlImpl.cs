@@ -4,10 +4,11 @@ using System.Collections;
 using System.Globalization;
 
 using BelneVel.KRCModel.Robot.Variables;
-using CrossKrc = PrimaryInterOp.Cross3Krc;
 
 namespace BelneVel.KRCModel.Robot.IOControl
 {
+	using CrossKrc = PrimaryInterOp.Cross3Krc;
+
 	/// <summary>
 	/// Implementation for IO Control
 	/// </summary>
@@ -59,7 +60,8 @@ namespace BelneVel.KRCModel.Robot.IOControl
 			this.syncIO = (CrossKrc.ICKSyncIo)factory.GetService("WBC_KrcLib.SyncIo", "IOControlImpl");
 			// The factory is needed only to get the service, so its COM reference is released at
 			// once.
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(factory);
+			if (System.Runtime.InteropServices.Marshal.IsComObject(factory))
+				System.Runtime.InteropServices.Marshal.ReleaseComObject(factory);
 			factory = null;
 			serialLoggingState = false;
 			// Logging is switched off at startup so the driver matches the cached false state; a
@@ -78,7 +80,7 @@ namespace BelneVel.KRCModel.Robot.IOControl
 			if (disposing)
 			{
 				// release variables
-				foreach (object obj in usedVariables)
+				foreach (object obj in usedVariables.Values)
 				{
 					IDisposable disp = obj as IDisposable;
 					if (disp != null)
@@ -89,7 +91,8 @@ namespace BelneVel.KRCModel.Robot.IOControl
 				if (syncIO != null)
 				{
 					// release COM Object
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(syncIO);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(syncIO))
+						System.Runtime.InteropServices.Marshal.ReleaseComObject(syncIO);
 					syncIO = null;
 				}
 
@@ -305,9 +308,7 @@ namespace BelneVel.KRCModel.Robot.IOControl
 		{
 			if (driverUsedChangedEvent != null)
 			{
-				// Here the VariableInfo object itself goes to ParseBoolString, whereas the
-				// $BUS_STATE path passes RawValue.
-				driverUsedChangedEvent(this, new DriverUsedChangedEventArgs( ParseBoolString(DriverUsedInfo) ) );
+				driverUsedChangedEvent(this, new DriverUsedChangedEventArgs( ParseBoolString(DriverUsedInfo.RawValue) ) );
 			}
 		}
 
@@ -318,7 +319,7 @@ namespace BelneVel.KRCModel.Robot.IOControl
 		{
 			get
 			{
-				return ParseBoolString(DriverUsedInfo);
+				return ParseBoolString(DriverUsedInfo.RawValue);
 			}
 		}
 		

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 
-using BelneVel.KRCRobot;
 using PrimaryInterOp;
 using BelneVel.KRCModel.Robot.Variables;
 using PrimaryInterOp.Cross3Krc;
@@ -65,7 +64,8 @@ namespace BelneVel.KRCModel.Robot.Interpreter
         {
           syncMisc = (ICKSyncMisc)serviceFactory.GetService("WBC_KrcLib.SyncMisc", "InterpreterImpl");
         }
-        Marshal.ReleaseComObject(serviceFactory);
+        if (Marshal.IsComObject(serviceFactory))
+          Marshal.ReleaseComObject(serviceFactory);
       }
     }
 
@@ -76,8 +76,7 @@ namespace BelneVel.KRCModel.Robot.Interpreter
 
       if (disposing)
       {
-        // Enumerating a Hashtable gives DictionaryEntry items, not the stored values.
-        foreach (object infoObj in usedVariables)
+        foreach (object infoObj in usedVariables.Values)
         {
           IDisposable info = infoObj as IDisposable;
           if (info != null)
@@ -88,17 +87,20 @@ namespace BelneVel.KRCModel.Robot.Interpreter
 
         if (syncSelect != null)
         {
-          Marshal.ReleaseComObject(syncSelect);
+          if (Marshal.IsComObject(syncSelect))
+            Marshal.ReleaseComObject(syncSelect);
           syncSelect = null;
         }
         if (syncModule != null)
         {
-          Marshal.ReleaseComObject(syncModule);
+          if (Marshal.IsComObject(syncModule))
+            Marshal.ReleaseComObject(syncModule);
           syncModule = null;
         }
         if (syncMisc != null)
         {
-          Marshal.ReleaseComObject(syncMisc);
+          if (Marshal.IsComObject(syncMisc))
+            Marshal.ReleaseComObject(syncMisc);
           syncMisc = null;
         }
         if (krlVars != null)

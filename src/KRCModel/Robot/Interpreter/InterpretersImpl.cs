@@ -1,11 +1,9 @@
 using System;
 
-using BelneVel.KRCRobot;
 using PrimaryInterOp;
 using PrimaryInterOp.Cross3Krc;
 using BelneVel.KRCModel.Robot.Variables;
 using BelneVel.KRCModel;
-using BelneVel.KRCModel.Robot.Progs;
 
 
 namespace BelneVel.KRCModel.Robot.Interpreter

@@ -37,7 +37,8 @@ namespace BelneVel.KRCModel.Robot.Kcp
 			// With as, a service of another type leaves iAsyncKcpKey null, and every key call then
 			// throws NullReferenceException.
 			iAsyncKcpKey = factory.GetService("WBC_KrcLib.AsyncKcpKey", "BelneVel.KRCModel.Robot.Kcp.KcpKeys") as ICKAsyncKcpKey;
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(factory);
+			if (System.Runtime.InteropServices.Marshal.IsComObject(factory))
+				System.Runtime.InteropServices.Marshal.ReleaseComObject(factory);
 			factory = null;
 			logBook = new Log("KcpKeys");
 		}
@@ -61,7 +62,8 @@ namespace BelneVel.KRCModel.Robot.Kcp
 			// base.Dispose.
 			if (iAsyncKcpKey != null)
 			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(iAsyncKcpKey);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(iAsyncKcpKey))
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(iAsyncKcpKey);
 			}
 		}
 

@@ -76,7 +76,8 @@ namespace BelneVel.KRCModel.Robot.PowerManagement
 			this.syncPowerOn = (PrimaryInterOp.Cross3Krc.ICKSyncPowerOn2)krc.GetService("WBC_KrcLib.SyncPowerOn", this.Parent.ToString());
 			// Only the factory is released here; the service it returned is kept until Dispose
 			// releases it.
-			Marshal.ReleaseComObject(krc);
+			if (Marshal.IsComObject(krc))
+				Marshal.ReleaseComObject(krc);
 		}
 
 		#region ModelElementImpl
@@ -87,8 +88,7 @@ namespace BelneVel.KRCModel.Robot.PowerManagement
 
 			if (disposing)
 			{
-				// Enumerating a Hashtable yields DictionaryEntry values, not the stored variables.
-				foreach(object o in this.usedVariables)
+				foreach(object o in this.usedVariables.Values)
 				{
 					IDisposable disposable = o as IDisposable;
 					if (disposable != null)
@@ -99,7 +99,8 @@ namespace BelneVel.KRCModel.Robot.PowerManagement
 
 				if (this.syncPowerOn != null)
 				{
-					Marshal.ReleaseComObject(this.syncPowerOn);
+					if (Marshal.IsComObject(this.syncPowerOn))
+						Marshal.ReleaseComObject(this.syncPowerOn);
 					this.syncPowerOn = null;
 				}
 
@@ -396,7 +397,7 @@ namespace BelneVel.KRCModel.Robot.PowerManagement
 			try 
 			{
 				this.syncPowerOn.GetStartType(ref _pst, ref reboot);
-				pst = _pst;
+				pst = (PowerStartTypes)_pst;
 			}
 			catch(System.Runtime.InteropServices.COMException ex)
 			{
