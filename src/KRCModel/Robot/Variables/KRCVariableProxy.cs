@@ -255,16 +255,16 @@ namespace BelneVel.KRCModel.Robot.Variables {
 				// arrived yet.
 				if (this.setInfos.Contains(variableName)) {
 					SetInfoObject setInfo = (SetInfoObject)this.setInfos[variableName];
-					setInfo.SetInfoAnswer += new SetInfoAnswerEventHandler(setInfoCallback);
-					setInfo.SetInfoError += new SetInfoAnswerEventHandler(setInfoCallback);
+					setInfo.SetInfoAnswer += setInfoCallback;
+					setInfo.SetInfoError += setInfoCallback;
 
 					// inform caller immediately with the buffered value
 					setInfoCallback(owner, new SetInfoAnswerArgs(setInfo.LastValue, variableName));
 				}
 				else {
 					SetInfoObject setInfo = new SetInfoObject(owner, variableName);
-					setInfo.SetInfoAnswer += new SetInfoAnswerEventHandler(setInfoCallback);
-					setInfo.SetInfoError += new SetInfoAnswerEventHandler(setInfoCallback);
+					setInfo.SetInfoAnswer += setInfoCallback;
+					setInfo.SetInfoError += setInfoCallback;
 					// setInfo is passed as the async state, and OnSetInfo recovers it from there
 					// rather than from the table.
 					this.setInfos[setInfo.VariableName] = setInfo;
@@ -320,8 +320,8 @@ namespace BelneVel.KRCModel.Robot.Variables {
 				throw new ArgumentException("The name must not be empty!", "name");
 			if (this.setInfos.Contains(variableName)) {
 				SetInfoObject setInfo = (SetInfoObject)this.setInfos[variableName];
-				setInfo.SetInfoAnswer -= new SetInfoAnswerEventHandler(setInfoCallback);
-				setInfo.SetInfoError -= new SetInfoAnswerEventHandler(setInfoCallback);
+				setInfo.SetInfoAnswer -= setInfoCallback;
+				setInfo.SetInfoError -= setInfoCallback;
 				if (!setInfo.Observed) {
 					setInfos.Remove(setInfo.VariableName);
 					CancelSetInfoIntern(setInfo, false);
