@@ -30,7 +30,7 @@ namespace KRC.Tests
 			interpreters.Select("/R1/Weld.src", "", false);
 			Assert.Equal("WELD", robotInterpreter.ProgramName);
 			Assert.Equal(ProStates.RESET, robotInterpreter.ProgramState);
-			bool selected = Fixture.Until(delegate { lock (names) return names.Contains(">WELD") || names.Contains("WELD>WELD"); });
+			bool selected = Fixture.Until(delegate { lock (names) return names.Exists(delegate(string change) { return change.EndsWith(">WELD"); }); });
 			interpreters.Run("Glue", "", false);
 			Assert.Equal("GLUE", robotInterpreter.ProgramName);
 			bool running = Fixture.Until(delegate { lock (names) lock (states) return names.Contains("WELD>GLUE") && states.Contains(ProStates.ACTIVE); });
