@@ -144,7 +144,7 @@ namespace KRC.Tests
 			robotInterpreter.RuntimeError += onInterpreter;
 			interpreters.RuntimeError += onAll;
 			Fixture.Set("$RUNTIME_ERROR1", "TRUE");
-			bool told = Fixture.Until(delegate { return fromInterpreter != null && fromAll != null; });
+			bool told = Fixture.Until(delegate { return fromInterpreter != null && fromAll != null && !bool.Parse(Fixture.Get("$RUNTIME_ERROR1")); });
 			robotInterpreter.RuntimeError -= onInterpreter;
 			interpreters.RuntimeError -= onAll;
 
@@ -152,7 +152,6 @@ namespace KRC.Tests
 			Assert.Same(robotInterpreter, sender);
 			Assert.Equal(5, fromAll.NewIP.LinePragma.Line);
 			Assert.Equal(new KRLLinePragma("ERR.SRC", 9), fromAll.NewCallerStack[0].LinePragma);
-			Assert.False(bool.Parse(Fixture.Get("$RUNTIME_ERROR1")));
 		}
 
 		[Fact]

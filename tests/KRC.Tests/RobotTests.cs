@@ -170,13 +170,15 @@ namespace KRC.Tests
 		[Fact]
 		public void GetServiceHandsOutEachSubsystem()
 		{
-			IServiceProvider services = (IServiceProvider)robot;
-			Assert.Same(robot.Interpreters, services.GetService(typeof(IInterpreters)));
-			Assert.Same(robot.KRLVariables, services.GetService(typeof(IKRLVariables)));
-			Assert.Same(robot.IOControl, services.GetService(typeof(IIOControl)));
-			Assert.Same(robot.PowerManagement, services.GetService(typeof(IPowerManagement)));
-			Assert.Same(robot.Kcp, services.GetService(typeof(IKcp)));
-			Assert.Same(robot.Movement, services.GetService(typeof(IMovement)));
+			RobotImpl fresh = new RobotImpl(null);
+			IRobot other = fresh;
+			Assert.Same(fresh.GetService(typeof(IInterpreters)), other.Interpreters);
+			Assert.Same(fresh.GetService(typeof(IKRLVariables)), other.KRLVariables);
+			Assert.Same(fresh.GetService(typeof(IIOControl)), other.IOControl);
+			Assert.Same(fresh.GetService(typeof(IPowerManagement)), other.PowerManagement);
+			Assert.Same(fresh.GetService(typeof(IKcp)), other.Kcp);
+			Assert.Same(fresh.GetService(typeof(IMovement)), other.Movement);
+			Assert.NotNull(other.Interpreters);
 		}
 
 		[Fact]

@@ -108,7 +108,9 @@ namespace BelneVel.KRCModel.CrossKrc
 				this.cycle = cycle;
 				this.callback = callback;
 				this.state = state;
-				this.timer = new Timer(new TimerCallback(Read), null, 0, Timeout.Infinite);
+				// Armed only once assigned: the first read may run at once on another thread.
+				this.timer = new Timer(new TimerCallback(Read), null, Timeout.Infinite, Timeout.Infinite);
+				this.timer.Change(0, Timeout.Infinite);
 			}
 
 			/// <summary>

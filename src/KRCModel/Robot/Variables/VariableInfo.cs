@@ -56,8 +56,6 @@ namespace BelneVel.KRCModel.Robot.Variables
 			GC.SuppressFinalize(this);
 		}
 
-		protected virtual void Dispose(bool disposing)
-		{
-		}
+		protected abstract void Dispose(bool disposing);
 	}
 }
