@@ -98,7 +98,6 @@ namespace BelneVel.KRCModel.CrossKrc
 			private readonly object state;
 			private readonly ManualResetEvent stopped = new ManualResetEvent(false);
 			private readonly Timer timer;
-			private bool delivered = false;
 			internal string Value;
 			internal KRCException Error;
 
@@ -127,9 +126,8 @@ namespace BelneVel.KRCModel.CrossKrc
 					try
 					{
 						string value = ShowVar(this.name);
-						deliver = !this.delivered || value != this.Value;
+						deliver = this.Value == null || value != this.Value;
 						this.Value = value;
-						this.delivered = true;
 					}
 					catch (KRCException exception)
 					{
