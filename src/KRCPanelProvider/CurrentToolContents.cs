@@ -119,6 +119,7 @@ namespace BelneVel.KRCPanelProvider
 		public override void Refresh()
 		{
 			if(!dirty) return;
+			dirty = false;
 			// Priority is tool, then base, then external axis; a value of 0 or less counts as
 			// unset.
 			if(this.actTool > 0) {
@@ -143,7 +144,6 @@ namespace BelneVel.KRCPanelProvider
 			} else {
 				this.Icon = null;
 			}
-			dirty = false;
 		}
 		#region Images
 		/// <summary>
@@ -195,28 +195,28 @@ namespace BelneVel.KRCPanelProvider
 		#region Events
 		private void OnIpoModeChanged(object sender, EventArgs ea)
 		{
-			dirty = true;
 			// Base interpolation mode only when the raw value matches "#BASE" exactly,
 			// case-sensitive.
 			currentIModeBase = String.Compare(this.IpoModeInfo.RawValue.ToString(), "#BASE", StringComparison.Ordinal) == 0;
+			dirty = true;
 		}
 
 		private void OnActToolChanged(object sender, EventArgs ea)
 		{
-			dirty = true;
 			actTool = this.ActToolInfo.ConvertToInt32(false);
+			dirty = true;
 		}
 
 		private void OnActBaseChanged(object sender, EventArgs ea)
 		{
-			dirty = true;
 			this.actBase = this.ActBaseInfo.ConvertToInt32(false);
+			dirty = true;
 		}
 
 		private void OnActExAxChanged(object sender, EventArgs ea)
 		{
-			dirty = true;
 			this.actExAx = this.ActExAxInfo.ConvertToInt32(false);
+			dirty = true;
 		}
 		#endregion Events
 	}

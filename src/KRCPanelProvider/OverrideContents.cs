@@ -117,15 +117,14 @@ namespace BelneVel.KRCPanelProvider
 		
 		private void OnJogOverrideChanged(object sender, OverrideChangedEventArgs ea)
 		{
-			// A change to the value not shown clears the dirty flag instead of setting it.
-			dirty = showJog;
 			currentJog = ea.NewOverride;
+			if(showJog) dirty = true;
 		}
 		
 		private void OnOverrideChanged(object sender, OverrideChangedEventArgs ea)
 		{
-			dirty = !showJog;
 			currentProg = ea.NewOverride;
+			if(!showJog) dirty = true;
 		}
 		private void OnManualJogModeChanged(object sender, EventArgs ea)
 		{

@@ -71,6 +71,10 @@ namespace KRC.Tests
 			Assert.True(io.DriverUsed[0]);
 			Assert.False(io.DriverState[30]);
 			Assert.True(io.DriverState[31]);
+
+			// Read with no subscriber, the drivers follow the controller.
+			Fixture.Set("$BUS_USED", 2);
+			Assert.Equal(new[] { false, true, false }, new[] { io.DriverUsed[0], io.DriverUsed[1], io.DriverUsed[2] });
 		}
 
 		[Fact]

@@ -126,28 +126,35 @@ namespace KRC.Tests
 		{
 			Fixture.Set("$OV_JOG", 15);
 			Fixture.Set("$OV_PRO", 60);
+			robot.ManualJogMode = ManualJogModes.JointJog;
+			int jogOverride = 0, programOverride = 0;
+			OverrideChangedEventHandler onJog = delegate(object sender, OverrideChangedEventArgs e) { jogOverride = e.NewOverride; };
+			OverrideChangedEventHandler onProgram = delegate(object sender, OverrideChangedEventArgs e) { programOverride = e.NewOverride; };
 			using (PanelContents jog = Panel("Override", "mode", "jog", "format", "J{0}"))
 			using (PanelContents program = Panel("Override", "mode", "PROG"))
 			{
 				Assert.True(Shows(jog, delegate { return jog.Text == "J15"; }));
 				Assert.True(Shows(program, delegate { return program.Text == "POV=60%"; }));
-			}
-
-			robot.ManualJogMode = ManualJogModes.JointJog;
-			int programOverride = 0;
-			OverrideChangedEventHandler onProgram = delegate(object sender, OverrideChangedEventArgs e) { programOverride = e.NewOverride; };
-			using (PanelContents auto = Panel("Override", "format", "jog {0};prog {0}"))
-			{
-				robot.OverrideChanged += onProgram;
-				Fixture.Set("$OV_PRO", 70);
-				bool programTold = Fixture.Until(delegate { return programOverride == 70; });
-				robot.OverrideChanged -= onProgram;
-				Fixture.Set("$OV_JOG", 25);
-				Assert.True(programTold);
-				Assert.True(Shows(auto, delegate { return auto.Text == "jog 25"; }));
-				robot.ManualJogMode = ManualJogModes.Disabled;
-				auto.Refresh();
-				Assert.Equal("prog 70", auto.Text);
+				// Made while both overrides are observed, the auto panel is told both at once, jog first.
+				using (PanelContents auto = Panel("Override", "format", "jog {0};prog {0}"))
+				{
+					auto.Refresh();
+					Assert.Equal("jog 15", auto.Text);
+					robot.JogOverrideChanged += onJog;
+					robot.OverrideChanged += onProgram;
+					Fixture.Set("$OV_JOG", 25);
+					bool jogTold = Fixture.Until(delegate { return jogOverride == 25; });
+					Fixture.Set("$OV_PRO", 70);
+					bool programTold = Fixture.Until(delegate { return programOverride == 70; });
+					robot.JogOverrideChanged -= onJog;
+					robot.OverrideChanged -= onProgram;
+					Assert.True(jogTold && programTold);
+					auto.Refresh();
+					Assert.Equal("jog 25", auto.Text);
+					robot.ManualJogMode = ManualJogModes.Disabled;
+					auto.Refresh();
+					Assert.Equal("prog 70", auto.Text);
+				}
 			}
 			robot.ManualJogMode = ManualJogModes.JointJog;
 		}

@@ -319,6 +319,7 @@ namespace BelneVel.KRCModel.Robot.IOControl
 		{
 			get
 			{
+				DriverUsedInfo.Refresh();
 				return ParseBoolString(DriverUsedInfo.RawValue);
 			}
 		}
