@@ -83,10 +83,8 @@ namespace KRC.Tests
 			other.Interpreters.DisableStart(true, "held");
 			other.Interpreters.DisableStart(true, "held");
 			((IDisposable)other).Dispose();
-			// The controller services are shared by all interpreters and released with any of them;
-			// new interpreters fetch them again.
-			Assert.NotNull(((IRobot)new RobotImpl(null)).Interpreters);
 
+			// The controller services are shared by all interpreters: the live ones keep them.
 			interpreters.Select("Free", "", false);
 			robotInterpreter.Start();
 			Assert.Equal(ProStates.ACTIVE, robotInterpreter.ProgramState);

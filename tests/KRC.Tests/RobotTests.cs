@@ -187,9 +187,15 @@ namespace KRC.Tests
 			IRobot other = new RobotImpl(null);
 			ModeOperationChangedEventHandler handler = delegate { };
 			other.ModeOperationChanged += handler;
+			other.Interpreters[InterpreterTypes.Robot].ProgramStateChanged += delegate { };
+			other.IOControl.DriverUsedChanged += delegate { };
+			other.PowerManagement.PowerFailChanged += delegate { };
 			((IDisposable)other).Dispose();
 
 			Assert.False(JoinsARunningObservation("$MODE_OP"));
+			Assert.False(JoinsARunningObservation("$PRO_STATE1"));
+			Assert.False(JoinsARunningObservation("$BUS_USED"));
+			Assert.False(JoinsARunningObservation("$POWER_FAIL"));
 		}
 
 		/// <summary>

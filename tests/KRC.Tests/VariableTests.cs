@@ -39,6 +39,21 @@ namespace KRC.Tests
 			Assert.False(RobotTests.JoinsARunningObservation("$OV_JOG"));
 		}
 
+		[Fact]
+		public void DisposingTheProxyEndsItsObservations()
+		{
+			Type type = typeof(VariableInfo).Assembly.GetType("BelneVel.KRCModel.Robot.Variables.KRCVariableProxy");
+			object proxy = Activator.CreateInstance(type, true);
+			int answers = 0;
+			SetInfoAnswerEventHandler handler = delegate { answers++; };
+			type.GetMethod("StartSetInfo").Invoke(proxy, new object[] { "$OV_PRO", handler, null });
+			Assert.True(Fixture.Until(delegate { return answers == 1; }));
+			((IDisposable)proxy).Dispose();
+			variables["$OV_PRO"].RawValue = variables["$OV_PRO"].ConvertToInt32() + 1;
+			System.Threading.Thread.Sleep(500);
+			Assert.Equal(1, answers);
+		}
+
 		[Theory]
 		[InlineData("1NAME")]
 		[InlineData("$NOT_DECLARED")]

@@ -21,12 +21,13 @@ namespace BelneVel.KRCModel.Robot.Interpreter
      #region static members
 
       /// <summary>
-      /// These are static and shared by all three interpreters. Whichever instance is created first
-      /// obtains them, and any instance that is disposed releases them for all the others.
+      /// These are static and shared by all interpreters. Whichever instance is created first
+      /// obtains them, and the last live instance that is disposed releases them.
       /// </summary>
       internal static ICKSyncSelect2    syncSelect;
       internal static ICKSyncModule     syncModule;
       internal static ICKSyncMisc       syncMisc;
+      private static int                instances;
 
       #endregion
 
@@ -67,6 +68,7 @@ namespace BelneVel.KRCModel.Robot.Interpreter
         if (Marshal.IsComObject(serviceFactory))
           Marshal.ReleaseComObject(serviceFactory);
       }
+      ++instances;
     }
 
     protected override void Dispose(bool disposing)
@@ -85,23 +87,26 @@ namespace BelneVel.KRCModel.Robot.Interpreter
         // After disposal, any property that uses the variable cache will fail.
         usedVariables = null;
 
-        if (syncSelect != null)
+        if (--instances == 0)
         {
-          if (Marshal.IsComObject(syncSelect))
-            Marshal.ReleaseComObject(syncSelect);
-          syncSelect = null;
-        }
-        if (syncModule != null)
-        {
-          if (Marshal.IsComObject(syncModule))
-            Marshal.ReleaseComObject(syncModule);
-          syncModule = null;
-        }
-        if (syncMisc != null)
-        {
-          if (Marshal.IsComObject(syncMisc))
-            Marshal.ReleaseComObject(syncMisc);
-          syncMisc = null;
+          if (syncSelect != null)
+          {
+            if (Marshal.IsComObject(syncSelect))
+              Marshal.ReleaseComObject(syncSelect);
+            syncSelect = null;
+          }
+          if (syncModule != null)
+          {
+            if (Marshal.IsComObject(syncModule))
+              Marshal.ReleaseComObject(syncModule);
+            syncModule = null;
+          }
+          if (syncMisc != null)
+          {
+            if (Marshal.IsComObject(syncMisc))
+              Marshal.ReleaseComObject(syncMisc);
+            syncMisc = null;
+          }
         }
         if (krlVars != null)
           krlVars = null;

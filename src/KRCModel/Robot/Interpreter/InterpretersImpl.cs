@@ -53,8 +53,8 @@ namespace BelneVel.KRCModel.Robot.Interpreter
 
         for (int i = 0; i < interpreters.Length; ++i)
         {
-          // Each interpreter's Dispose releases the shared static COM services and sets them to
-          // null. The interpreters after the first therefore find them already null.
+          // The last live interpreter's Dispose releases the shared static COM services and sets
+          // them to null.
           interpreters[i].Dispose();
           interpreters[i] = null;
         }

@@ -68,7 +68,8 @@ namespace BelneVel.KRCModel.Robot.Variables {
 		/// public implementation of Dispose pattern callable by consumers. 
 		/// </summary>
 		public void Dispose() {
-			Dispose(true);
+			// Under the lock of the answer callbacks, so none of them meets a half cleared table.
+			lock (this) Dispose(true);
 			GC.SuppressFinalize(this);
 		} 
 
@@ -85,8 +86,8 @@ namespace BelneVel.KRCModel.Robot.Variables {
 					}
 				}
 				setInfos.Clear();
-				// After disposal the table is gone. Public methods check disposed or a null table
-				// first.
+				// After disposal the table is gone. Public methods and answer callbacks check disposed
+				// or a null table first.
 				setInfos = null;
 			}
 		} 
@@ -250,25 +251,35 @@ namespace BelneVel.KRCModel.Robot.Variables {
 				throw new KRCException(md);
 			}
 			try {
-				// A second subscriber joins the existing observation and is called at once, on the
-				// caller's thread, with the buffered value. That value is null if no answer has
-				// arrived yet.
-				if (this.setInfos.Contains(variableName)) {
-					SetInfoObject setInfo = (SetInfoObject)this.setInfos[variableName];
-					setInfo.SetInfoAnswer += setInfoCallback;
-					setInfo.SetInfoError += setInfoCallback;
+				// The lock keeps the table consistent with answer callbacks that remove an entry.
+				lock (this) {
+					// A second subscriber joins the existing observation and is called at once, on the
+					// caller's thread, with the buffered value. That value is null if no answer has
+					// arrived yet.
+					if (this.setInfos.Contains(variableName)) {
+						SetInfoObject setInfo = (SetInfoObject)this.setInfos[variableName];
+						setInfo.SetInfoAnswer += setInfoCallback;
+						setInfo.SetInfoError += setInfoCallback;
 
-					// inform caller immediately with the buffered value
-					setInfoCallback(owner, new SetInfoAnswerArgs(setInfo.LastValue, variableName));
-				}
-				else {
-					SetInfoObject setInfo = new SetInfoObject(owner, variableName);
-					setInfo.SetInfoAnswer += setInfoCallback;
-					setInfo.SetInfoError += setInfoCallback;
-					// setInfo is passed as the async state, and OnSetInfo recovers it from there
-					// rather than from the table.
-					this.setInfos[setInfo.VariableName] = setInfo;
-					setInfo.SetInfoResult = KrcVariableCommands.StartSetInfo(setInfo.VariableName, SIO_DEFAULT, this.OnSetInfo, setInfo);
+						// inform caller immediately with the buffered value
+						setInfoCallback(owner, new SetInfoAnswerArgs(setInfo.LastValue, variableName));
+					}
+					else {
+						SetInfoObject setInfo = new SetInfoObject(owner, variableName);
+						setInfo.SetInfoAnswer += setInfoCallback;
+						setInfo.SetInfoError += setInfoCallback;
+						// setInfo is passed as the async state, and OnSetInfo recovers it from there
+						// rather than from the table.
+						this.setInfos[setInfo.VariableName] = setInfo;
+						try {
+							setInfo.SetInfoResult = KrcVariableCommands.StartSetInfo(setInfo.VariableName, SIO_DEFAULT, this.OnSetInfo, setInfo);
+						}
+						catch {
+							// No remote observation runs: the entry goes, so the next StartSetInfo opens one.
+							this.setInfos.Remove(setInfo.VariableName);
+							throw;
+						}
+					}
 				}
 			}
             catch (KRCException ex) {
@@ -276,12 +287,14 @@ namespace BelneVel.KRCModel.Robot.Variables {
             }
 			catch (Exception ex) {
 				if (TraceSwitches.General.TraceError) Trace.Fail("KRCVariableProxy StartSetInfo " + name, ex.Message);
+                throw ex;
 			}
         }
 
 		/// <summary>
-		/// The lock serialises answer callbacks. After a KRCException the entry is removed before
-		/// the error is forwarded, so the next StartSetInfo opens a fresh remote observation. Other
+		/// The lock serialises answer callbacks with each other, with table changes and with Dispose.
+		/// After a KRCException the entry is removed, unless the proxy was disposed, before the
+		/// error is forwarded, so the next StartSetInfo opens a fresh remote observation. Other
 		/// exceptions keep the entry.
 		/// </summary>
 		private void OnSetInfo(System.IAsyncResult ar) {
@@ -295,7 +308,7 @@ namespace BelneVel.KRCModel.Robot.Variables {
 				}
                 catch (KRCException ex) {
                     if (TraceSwitches.General.TraceError) Trace.WriteLine("KRCVariableProxy OnSetInfo " + info.VariableName, ex.Message);
-                    this.setInfos.Remove(info.VariableName);
+                    if (this.setInfos != null) this.setInfos.Remove(info.VariableName);
                     info.RaiseSetInfoAnswer(ex); //forward error to consumer
                 }
 				catch (Exception ex) {
@@ -318,13 +331,15 @@ namespace BelneVel.KRCModel.Robot.Variables {
 			string variableName = name.ToUpper(CultureInfo.InvariantCulture).Trim();
 			if (variableName.Length == 0)
 				throw new ArgumentException("The name must not be empty!", "name");
-			if (this.setInfos.Contains(variableName)) {
-				SetInfoObject setInfo = (SetInfoObject)this.setInfos[variableName];
-				setInfo.SetInfoAnswer -= setInfoCallback;
-				setInfo.SetInfoError -= setInfoCallback;
-				if (!setInfo.Observed) {
-					setInfos.Remove(setInfo.VariableName);
-					CancelSetInfoIntern(setInfo, false);
+			lock (this) {
+				if (this.setInfos.Contains(variableName)) {
+					SetInfoObject setInfo = (SetInfoObject)this.setInfos[variableName];
+					setInfo.SetInfoAnswer -= setInfoCallback;
+					setInfo.SetInfoError -= setInfoCallback;
+					if (!setInfo.Observed) {
+						setInfos.Remove(setInfo.VariableName);
+						CancelSetInfoIntern(setInfo, false);
+					}
 				}
 			}
 		}
@@ -333,7 +348,8 @@ namespace BelneVel.KRCModel.Robot.Variables {
 		/// With force set, the remote request is cancelled even while handlers remain.
 		/// </summary>
 		private void CancelSetInfoIntern(SetInfoObject sio, bool force) {
-			if (disposed) return;
+			// Dispose forces the cancel after it has set disposed.
+			if (disposed && !force) return;
 			if (!sio.Observed || force) {
 				try {
 					if (TraceSwitches.General.TraceWarning && force != false)
