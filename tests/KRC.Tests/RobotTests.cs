@@ -21,19 +21,19 @@ namespace KRC.Tests
 		[Fact]
 		public void NameDefaultsAndIsTakenOverFromTheVersionKey()
 		{
-			using (RegistryKey root = Registry.LocalMachine.CreateSubKey(Fixture.Key))
-			{
-				root.CreateSubKey("RobotData").DeleteValue("RobotName", false);
-				root.DeleteSubKeyTree("Version", false);
-				Assert.Equal("RName", robot.Name);
-				Assert.Equal("RName", root.OpenSubKey("RobotData").GetValue("RobotName"));
+			// Opened anew at each step: under Mono, closing a key, as the model does, also ends every
+			// other handle to it.
+			Func<RegistryKey> root = delegate { return Registry.LocalMachine.CreateSubKey(Fixture.Key); };
+			root().CreateSubKey("RobotData").DeleteValue("RobotName", false);
+			root().DeleteSubKeyTree("Version", false);
+			Assert.Equal("RName", robot.Name);
+			Assert.Equal("RName", root().OpenSubKey("RobotData").GetValue("RobotName"));
 
-				root.CreateSubKey("RobotData").DeleteValue("RobotName");
-				root.CreateSubKey("Version").SetValue("RobotName", "Versioned");
-				Assert.Equal("Versioned", robot.Name);
-				Assert.Null(root.OpenSubKey("Version").GetValue("RobotName"));
-				Assert.Equal("Versioned", root.OpenSubKey("RobotData").GetValue("RobotName"));
-			}
+			root().CreateSubKey("RobotData").DeleteValue("RobotName");
+			root().CreateSubKey("Version").SetValue("RobotName", "Versioned");
+			Assert.Equal("Versioned", robot.Name);
+			Assert.Null(root().OpenSubKey("Version").GetValue("RobotName"));
+			Assert.Equal("Versioned", root().OpenSubKey("RobotData").GetValue("RobotName"));
 		}
 
 		[Fact]

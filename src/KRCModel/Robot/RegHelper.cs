@@ -12,13 +12,14 @@ namespace BelneVel.KRCModel.Robot {
         /// <summary>
         /// Opens the root key with write access and creates RobotData under it if absent. Returns
         /// null when the root key is missing, so callers treat that as "no data" rather than an
-        /// error.
+        /// error. The caller closes the key returned.
         /// </summary>
         private static RegistryKey RobotDataNode {
             get {
                 RegistryKey keyRoot = Registry.LocalMachine.OpenSubKey("SOFTWARE\\LANDALIA Roboter GmbH", true);
                 if (keyRoot == null) return null;
                 RegistryKey node = keyRoot.CreateSubKey("RobotData");
+                keyRoot.Close();
                 return node;
             }
         }
@@ -27,27 +28,31 @@ namespace BelneVel.KRCModel.Robot {
         /// Returns null when either the root key or the value is missing.
         /// </summary>
         public static object GetRobotData(string name) {
-            RegistryKey nodeRD = RobotDataNode;
-            if (nodeRD != null) return nodeRD.GetValue(name);
+            using (RegistryKey nodeRD = RobotDataNode) {
+                if (nodeRD != null) return nodeRD.GetValue(name);
+            }
             return null;
         }
 
         public static void SetRobotData(string name, string value) {
-            RegistryKey nodeRD = RobotDataNode;
-            if (nodeRD != null) nodeRD.SetValue(name, value);
+            using (RegistryKey nodeRD = RobotDataNode) {
+                if (nodeRD != null) nodeRD.SetValue(name, value);
+            }
         }
 
         /// <summary>
         /// The int overload stores a DWORD value, and the string overload stores a string value.
         /// </summary>
         public static void SetRobotData(string name, int value) {
-            RegistryKey nodeRD = RobotDataNode;
-            if (nodeRD != null) nodeRD.SetValue(name, value);
+            using (RegistryKey nodeRD = RobotDataNode) {
+                if (nodeRD != null) nodeRD.SetValue(name, value);
+            }
         }
 
         public static object GetVersionData(string name) {
-            RegistryKey nodeVA = Registry.LocalMachine.OpenSubKey("SOFTWARE\\LANDALIA Roboter GmbH\\Version", true);
-            if (nodeVA != null) return nodeVA.GetValue(name);
+            using (RegistryKey nodeVA = Registry.LocalMachine.OpenSubKey("SOFTWARE\\LANDALIA Roboter GmbH\\Version", false)) {
+                if (nodeVA != null) return nodeVA.GetValue(name);
+            }
             return null;
         }
 
@@ -56,8 +61,9 @@ namespace BelneVel.KRCModel.Robot {
 		/// Version key is missing.
 		/// </summary>
 		public static void DeleteVersionData(string name) {
-			RegistryKey nodeVA = Registry.LocalMachine.OpenSubKey("SOFTWARE\\LANDALIA Roboter GmbH\\Version", true);
-			if (nodeVA != null) nodeVA.DeleteValue(name);
+			using (RegistryKey nodeVA = Registry.LocalMachine.OpenSubKey("SOFTWARE\\LANDALIA Roboter GmbH\\Version", true)) {
+				if (nodeVA != null) nodeVA.DeleteValue(name);
+			}
 			
 			if (TraceSwitches.General.TraceWarning) Trace.WriteLine("DeleteVersionData from registry: " + name);
         }

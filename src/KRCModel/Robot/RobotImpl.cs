@@ -197,15 +197,17 @@ namespace BelneVel.KRCModel.Robot
 		    {
 			    string oldRobotName = ((IRobot)this).Name;
 
-			    // The event still fires when the registry write fails.
+			    // A failed registry write is reported, and no event tells of a name never stored.
 			    if (oldRobotName != value) 
 			    {
 				    try
 				    {
 					    RegHelper.SetRobotData("RobotName", value);
 				    }
-				    catch(Exception)
+				    catch(Exception e)
 				    {
+					    Trace.Fail("RobotName.SetValue", e.ToString());
+					    return;
 				    }
 
 				    if (this.robotNameChanged != null)

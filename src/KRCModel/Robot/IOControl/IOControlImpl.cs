@@ -208,8 +208,9 @@ namespace BelneVel.KRCModel.Robot.IOControl
 				// The driver is called and the event raised only on an actual change.
 				if (serialLoggingState != value)
 				{
+					// The cached state changes only once the driver took it.
+					SetSerialLogging(value);
 					serialLoggingState = value;
-					SetSerialLogging(serialLoggingState);
 					if (serialLoggingStateChangedEvent != null)
 					{
 						serialLoggingStateChangedEvent(this, EventArgs.Empty);

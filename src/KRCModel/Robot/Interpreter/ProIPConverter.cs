@@ -212,9 +212,8 @@ namespace BelneVel.KRCModel.Robot.Interpreter
 					Match current = callerStackMatches[callerStackMatches.Count - i - 1];
 					bool visited;
 					
-					// This comparison is case sensitive although the pattern ignores case, so a
-					// lowercase true counts as not visited.
-					if(current.Groups["Int_Flag"].Value == "TRUE" || current.Groups["Int_Flag"].Value == "1")
+					// Case-insensitive, as the pattern is.
+					if(String.Compare(current.Groups["Int_Flag"].Value, "TRUE", StringComparison.OrdinalIgnoreCase) == 0 || current.Groups["Int_Flag"].Value == "1")
 						visited = true; // visited == inteprupt-active
 					else
 						visited = false;

@@ -50,6 +50,11 @@ namespace BelneVel.KRCModel.Robot.Kcp
 					kcpKeys.Dispose();
 					kcpKeys = null;
 				}
+				if (kcpService != null)
+				{
+					kcpService.Dispose();
+					kcpService = null;
+				}
 			}
 			base.Dispose(disposing);
 		}
@@ -78,7 +83,7 @@ namespace BelneVel.KRCModel.Robot.Kcp
 			get
 			{
 				// The service is looked up by exact, case sensitive name once and cached; a null
-				// result is searched again on the next access.
+				// result is searched again on the next access. The controllers not kept are disposed.
 				if (kcpService == null)
 				{
 					try
@@ -86,11 +91,12 @@ namespace BelneVel.KRCModel.Robot.Kcp
 						ServiceController[] services = ServiceController.GetServices();
 						foreach (ServiceController service in services)
 						{
-							if (String.Compare(service.ServiceName, "KcpService", StringComparison.Ordinal) == 0)
+							if (kcpService == null && String.Compare(service.ServiceName, "KcpService", StringComparison.Ordinal) == 0)
 							{
 								kcpService = service;
-								break;
 							}
+							else
+								service.Dispose();
 						}
 					}
 					catch (Exception exc)
@@ -133,6 +139,7 @@ namespace BelneVel.KRCModel.Robot.Kcp
 				catch(Exception exc)
 				{
 					// Clearing the cache after a failure forces a new lookup on the next set.
+					if (kcpService != null) kcpService.Dispose();
 					kcpService = null;
 					if(TraceSwitches.General.TraceError) Trace.Fail("IKcp.Brightness Set", exc.Message);
 				}
@@ -158,6 +165,7 @@ namespace BelneVel.KRCModel.Robot.Kcp
 				}
 				catch(Exception exc)
 				{
+					if (kcpService != null) kcpService.Dispose();
 					kcpService = null;
 					if(TraceSwitches.General.TraceError) Trace.Fail("IKcp.Contrast Set", exc.Message);
 				}

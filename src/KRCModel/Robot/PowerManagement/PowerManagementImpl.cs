@@ -318,13 +318,14 @@ namespace BelneVel.KRCModel.Robot.PowerManagement
 					COPYDATASTRUCT cd = new COPYDATASTRUCT();
 
 					cd.dwData = new IntPtr(0xc207); // #StopKRC message
-					// The ANSI copy is allocated with the COM task allocator and is not freed
-					// after SendMessage returns.
+					// The ANSI copy is allocated with the COM task allocator and freed after
+					// SendMessage returns.
 					cd.lpData = Marshal.StringToCoTaskMemAnsi(strMsg);
 					// The +1 counts the terminating null that StringToCoTaskMemAnsi appends;
 					// "#StopKRC" gives 8 + 1 = 9 bytes.
 					cd.cbData = System.Text.Encoding.ASCII.GetByteCount(strMsg) + 1;
 					SendMessage(hStartKRC, WM_COPYDATA, 0, ref cd);
+					Marshal.FreeCoTaskMem(cd.lpData);
 				}
 			}
 			else
