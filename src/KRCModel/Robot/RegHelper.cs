@@ -50,7 +50,7 @@ namespace BelneVel.KRCModel.Robot {
         }
 
         public static object GetVersionData(string name) {
-            using (RegistryKey nodeVA = Registry.LocalMachine.OpenSubKey("SOFTWARE\\LANDALIA Roboter GmbH\\Version", false)) {
+            using (RegistryKey nodeVA = Registry.LocalMachine.OpenSubKey("SOFTWARE\\LANDALIA Roboter GmbH\\Version", true)) {
                 if (nodeVA != null) return nodeVA.GetValue(name);
             }
             return null;
