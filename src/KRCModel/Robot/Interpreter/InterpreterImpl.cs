@@ -326,7 +326,7 @@ namespace BelneVel.KRCModel.Robot.Interpreter
       get
       {
         if (GetProModeVariableName() == string.Empty)
-          return ProModes.UNKNOWN; ;
+          return ProModes.UNKNOWN;
         ProgramModeInfo.Refresh();
         return ParseProMode(ProgramModeInfo.RawValue);
       }
@@ -459,9 +459,9 @@ namespace BelneVel.KRCModel.Robot.Interpreter
     {
       get
       {
-        if (!usedVariables.ContainsKey(GetRuntimeErrorVariableName))
-          usedVariables[GetRuntimeErrorVariableName] = krlVars[GetRuntimeErrorVariableName];
-        return (VariableInfo)usedVariables[GetRuntimeErrorVariableName];
+        if (!usedVariables.ContainsKey(RuntimeErrorVariableName))
+          usedVariables[RuntimeErrorVariableName] = krlVars[RuntimeErrorVariableName];
+        return (VariableInfo)usedVariables[RuntimeErrorVariableName];
       }
     }
     event ProIPChangedEventHandler IInterpreter.RuntimeError
@@ -501,7 +501,7 @@ namespace BelneVel.KRCModel.Robot.Interpreter
       }
     }
 
-    private string GetRuntimeErrorVariableName
+    private string RuntimeErrorVariableName
     {
       get
       {
@@ -638,12 +638,12 @@ namespace BelneVel.KRCModel.Robot.Interpreter
     {
       get
       {
-        if (!usedVariables.ContainsKey(GetRuntimeDataVariableName))
-          usedVariables[GetRuntimeDataVariableName] = krlVars[GetRuntimeDataVariableName];
-        return (VariableInfo)usedVariables[GetRuntimeDataVariableName];
+        if (!usedVariables.ContainsKey(RuntimeDataVariableName))
+          usedVariables[RuntimeDataVariableName] = krlVars[RuntimeDataVariableName];
+        return (VariableInfo)usedVariables[RuntimeDataVariableName];
       }
     }
-    private string GetRuntimeDataVariableName
+    private string RuntimeDataVariableName
     {
       get
       {
@@ -684,10 +684,9 @@ namespace BelneVel.KRCModel.Robot.Interpreter
       {
         try
         {
-          object result = syncModule.ModuleDependenciesList(interpreterType);
           // The COM result is cast straight to string[]. A result of any other type throws
           // InvalidCastException, which the COMException handler does not catch.
-          return (string[])result;
+          return (string[])syncModule.ModuleDependenciesList(interpreterType);
         }
         catch (COMException exception)
         {
