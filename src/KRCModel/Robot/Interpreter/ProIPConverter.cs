@@ -171,8 +171,7 @@ namespace BelneVel.KRCModel.Robot.Interpreter
 						break;
 				}
 				
-				Group groupname = match.Groups["P_Name"];
-				p_name = groupname.ToString();
+				p_name = match.Groups["P_Name"].ToString();
 				
 				pip = new ProcessInstructionPointer(
 					new KRLLinePragma(name, snr),

@@ -301,10 +301,8 @@ namespace BelneVel.KRCModel.Robot.Variables {
 			lock(this) {
 				SetInfoObject info = ar.AsyncState as SetInfoObject;
 				if (info == null) return;
-				string str;
 				try {
-					str = KrcVariableCommands.GetSetInfoResult(ar);
-					info.RaiseSetInfoAnswer(str);
+					info.RaiseSetInfoAnswer(KrcVariableCommands.GetSetInfoResult(ar));
 				}
                 catch (KRCException ex) {
                     if (TraceSwitches.General.TraceError) Trace.WriteLine("KRCVariableProxy OnSetInfo " + info.VariableName, ex.Message);
@@ -352,7 +350,7 @@ namespace BelneVel.KRCModel.Robot.Variables {
 			if (disposed && !force) return;
 			if (!sio.Observed || force) {
 				try {
-					if (TraceSwitches.General.TraceWarning && force != false)
+					if (TraceSwitches.General.TraceWarning && force)
 						Trace.WriteLine("KRCVariableProxy CancelSetInfoIntern forced!: " + sio.VariableName);
 					else if (TraceSwitches.General.TraceInfo)
 						Trace.WriteLine("KRCVariableProxy CancelSetInfoIntern: " + sio.VariableName);
