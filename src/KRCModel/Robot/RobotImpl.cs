@@ -167,18 +167,18 @@ namespace BelneVel.KRCModel.Robot
 			    try
 			    {
 				    // Let´s check if the robotname already exists in the registry
-				    object dummy = RegHelper.GetRobotData("RobotName");
-				    if (dummy != null)
+				    object storedName = RegHelper.GetRobotData("RobotName");
+				    if (storedName != null)
 				    {
-					    name = dummy.ToString();
+					    name = storedName.ToString();
 				    }
 				    else
 				    {
 					    // Is there a robotname in the registry?
-					    dummy = RegHelper.GetVersionData("RobotName");
-					    if (dummy != null)
+					    storedName = RegHelper.GetVersionData("RobotName");
+					    if (storedName != null)
 					    {
-						    name = dummy.ToString();
+						    name = storedName.ToString();
 						    // delete the name from the registry to overwrite it.
 						    RegHelper.DeleteVersionData("RobotName");
 					    }

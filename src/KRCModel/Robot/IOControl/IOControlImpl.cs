@@ -396,7 +396,7 @@ namespace BelneVel.KRCModel.Robot.IOControl
 		}
 		#endregion
 
-		#region parsing the bus dri
+		#region parsing the bus driver states
 
 		/// <summary>
 		/// Parse the driver variable string $BUS_STATE.

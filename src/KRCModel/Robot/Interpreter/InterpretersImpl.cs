@@ -168,9 +168,9 @@ namespace BelneVel.KRCModel.Robot.Interpreter
       {
         // The wrapper subscribes to every interpreter only once, when the first outside handler is
         // added. Later handlers just join the multicast delegate.
-        bool noInvoke = (runtimeError == null);
+        bool firstHandler = (runtimeError == null);
         runtimeError += value;
-        if (noInvoke)
+        if (firstHandler)
         {
           for (int i = 0; i < interpreters.Length; i++)
           {

@@ -70,14 +70,14 @@ namespace BelneVel.KRCModel.Robot.PowerManagement
 		{
 			this.krlVars = variables;
 
-			PrimaryInterOp.Cross3Krc.KrcServiceFactoryClass krc = new PrimaryInterOp.Cross3Krc.KrcServiceFactoryClass();
+			PrimaryInterOp.Cross3Krc.KrcServiceFactoryClass factory = new PrimaryInterOp.Cross3Krc.KrcServiceFactoryClass();
 			// The service is looked up by the parent's ToString(), so the parent's string form
 			// selects which controller is addressed.
-			this.syncPowerOn = (PrimaryInterOp.Cross3Krc.ICKSyncPowerOn2)krc.GetService("WBC_KrcLib.SyncPowerOn", this.Parent.ToString());
+			this.syncPowerOn = (PrimaryInterOp.Cross3Krc.ICKSyncPowerOn2)factory.GetService("WBC_KrcLib.SyncPowerOn", this.Parent.ToString());
 			// Only the factory is released here; the service it returned is kept until Dispose
 			// releases it.
-			if (Marshal.IsComObject(krc))
-				Marshal.ReleaseComObject(krc);
+			if (Marshal.IsComObject(factory))
+				Marshal.ReleaseComObject(factory);
 		}
 
 		#region ModelElementImpl
